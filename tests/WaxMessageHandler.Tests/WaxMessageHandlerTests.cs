@@ -7,8 +7,7 @@ using Xunit;
 namespace TelreRel.WAX.Tests
 {
 	/// <summary>
-	/// Sends commands to a handler attached to a project built in code. One class, so that the tests,
-	/// which share the temp files, run one at a time.
+	/// One class, so that the tests, which share the temp files, run one at a time.
 	/// </summary>
 	public class WaxMessageHandlerTests
 	{
@@ -28,11 +27,6 @@ namespace TelreRel.WAX.Tests
 			return effect;
 		}
 
-		private static Fade Fade(long length, Effect transition)
-		{
-			return new Fade { Length = T(length), Transition = transition };
-		}
-
 		private static VideoEvent Event(long start, long length, params Effect[] effects)
 		{
 			VideoEvent videoEvent = new VideoEvent { Start = T(start), Length = T(length) };
@@ -40,18 +34,11 @@ namespace TelreRel.WAX.Tests
 			return videoEvent;
 		}
 
-		private static Vegas Project(params Track[] tracks)
-		{
-			Vegas vegas = new Vegas { Project = new Project { Length = T(600) }, Cursor = T(42) };
-			vegas.Project.Tracks.AddRange(tracks);
-			return vegas;
-		}
-
-		private static Track Video(params VideoEvent[] events)
+		private static Vegas Project(params VideoEvent[] events)
 		{
 			Track track = new Track { Video = true, Length = T(500) };
 			track.Events.AddRange(events);
-			return track;
+			return new Vegas { Project = new Project { Length = T(600), Tracks = { track } }, Cursor = T(42) };
 		}
 
 		private static IntPtr Send(WaxMessageHandler handler, string command)
@@ -60,11 +47,11 @@ namespace TelreRel.WAX.Tests
 		}
 
 		/// <summary>
-		/// Attaches a handler to the project, sends the command and returns the lines of the file.
+		/// Attaches a handler to the project, sends the command and returns the file's lines.
 		/// </summary>
-		private static string Run(Vegas vegas, string command, string file)
+		private static string Run(Vegas vegas, string command)
 		{
-			string path = Path.Combine(Path.GetTempPath(), file);
+			string path = Path.Combine(Path.GetTempPath(), command == "FindEventLength" ? "frames.txt" : "numwax.txt");
 			File.Delete(path);
 			WaxMessageHandler handler = new WaxMessageHandler();
 			handler.Attach(new DomainManager(vegas));
@@ -76,34 +63,32 @@ namespace TelreRel.WAX.Tests
 		public void FindNumWaxPluginsCountsInstancesAndTransitionsOnVideoTracks()
 		{
 			VideoEvent faded = Event(0, 100, Fx(Wax + " 2"), Fx("Blur"), Fx("My " + Wax));
-			faded.FadeIn = Fade(10, Fx(Transition));
-			faded.FadeOut = Fade(10, Fx(Transition + " 2"));
-			Track video = Video(faded, Event(100, 50, Fx(Wax)));
-			video.Effects.Add(Fx(Wax));
-			Track audio = new Track { Length = T(500) };
-			audio.Effects.Add(Fx(Wax));
-			Assert.Equal("5", Run(Project(video, audio), "FindNumWaxPlugins", "numwax.txt"));
+			faded.FadeIn = new Fade { Transition = Fx(Transition) };
+			faded.FadeOut = new Fade { Transition = Fx(Transition + " 2") };
+			Vegas vegas = Project(faded, Event(100, 50, Fx(Wax)));
+			vegas.Project.Tracks[0].Effects.Add(Fx(Wax));
+			vegas.Project.Tracks.Add(new Track { Effects = { Fx(Wax) } });
+			Assert.Equal("5", Run(vegas, "FindNumWaxPlugins"));
 		}
 
 		[Fact]
 		public void FindEventLengthReportsTheRangeOfTheRightInstance()
 		{
 			// No instance: the whole project, and the cursor on the third line.
-			Assert.Equal("0 600 42", Run(Project(Video(Event(0, 100))), "FindEventLength", "frames.txt"));
+			Assert.Equal("0 600 42", Run(Project(Event(0, 100)), "FindEventLength"));
 
 			// One instance without keyframes: its own range.
 			VideoEvent faded = Event(100, 100);
-			faded.FadeIn = Fade(30, Fx(Transition));
-			Assert.Equal("100 30 42", Run(Project(Video(faded)), "FindEventLength", "frames.txt"));
+			faded.FadeIn = new Fade { Length = T(30), Transition = Fx(Transition) };
+			Assert.Equal("100 30 42", Run(Project(faded), "FindEventLength"));
 
 			// Several: the last keyframed one wins over earlier ones and over later unkeyframed ones.
-			Track first = Video(Event(0, 50, Fx(Wax, 2)));
-			first.Effects.Add(Fx(Wax, 2));
-			Track second = Video(Event(60, 70, Fx(Wax, 3)), Event(200, 10, Fx(Wax, 1)));
-			Assert.Equal("60 70 42", Run(Project(first, second), "FindEventLength", "frames.txt"));
+			Vegas several = Project(Event(0, 50, Fx(Wax, 2)), Event(60, 70, Fx(Wax, 3)), Event(200, 10, Fx(Wax, 1)));
+			several.Project.Tracks[0].Effects.Add(Fx(Wax, 2));
+			Assert.Equal("60 70 42", Run(several, "FindEventLength"));
 
 			// A zero length becomes 300 frames.
-			Assert.Equal("5 300 42", Run(Project(Video(Event(5, 0, Fx(Wax)))), "FindEventLength", "frames.txt"));
+			Assert.Equal("5 300 42", Run(Project(Event(5, 0, Fx(Wax))), "FindEventLength"));
 		}
 
 		[Fact]
@@ -111,7 +96,7 @@ namespace TelreRel.WAX.Tests
 		{
 			WaxMessageHandler handler = new WaxMessageHandler();
 			Assert.Equal((IntPtr)0, Send(handler, "FindNumWaxPlugins"));
-			DomainManager manager = new DomainManager(Project(Video(Event(0, 10, new Effect { PlugIn = new PlugIn() }))));
+			DomainManager manager = new DomainManager(Project(Event(0, 10, new Effect { PlugIn = new PlugIn() })));
 			handler.Attach(manager);
 			Assert.Equal((IntPtr)1, Send(handler, "Unknown"));
 			Assert.Equal((IntPtr)0, Send(handler, "FindNumWaxPlugins"));
