@@ -188,8 +188,8 @@ namespace TelreRel.WAX
 						{
 							tmpEventLength = trackEvent.FadeOut.Length.FrameCount;
 							// A fade-out ends where the event ends, so its start is End minus
-							// length plus one; for End 200 and a 30-frame fade that gives 171.
-							tmpEventStart  = trackEvent.End.FrameCount - tmpEventLength + 1;
+							// length; for End 200 and a 30-frame fade that gives 170.
+							tmpEventStart  = trackEvent.End.FrameCount - tmpEventLength;
 							numWaxPlugs++;
 							if (transition.Keyframes.Count > 1)
 							{

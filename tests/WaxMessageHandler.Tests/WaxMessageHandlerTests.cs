@@ -82,6 +82,10 @@ namespace TelreRel.WAX.Tests
 			faded.FadeIn = new Fade { Length = T(30), Transition = Fx(Transition) };
 			Assert.Equal("100 30 42", Run(Project(faded), "FindEventLength"));
 
+			// A keyframed fade-out beside another instance: it ends where the event ends.
+			faded.FadeOut = new Fade { Length = T(30), Transition = Fx(Transition, 2) };
+			Assert.Equal("170 30 42", Run(Project(faded), "FindEventLength"));
+
 			// Several: the last keyframed one wins over earlier ones and over later unkeyframed ones.
 			Vegas several = Project(Event(0, 50, Fx(Wax, 2)), Event(60, 70, Fx(Wax, 3)), Event(200, 10, Fx(Wax, 1)));
 			several.Project.Tracks[0].Effects.Add(Fx(Wax, 2));
