@@ -47,7 +47,7 @@ namespace TelreRel.WAX.Tests
 		}
 
 		/// <summary>
-		/// Attaches a handler to the project, sends the command and returns the file's lines.
+		/// Attaches a handler to the project, sends the command and returns the file's lines joined by spaces.
 		/// </summary>
 		private static string Run(Vegas vegas, string command)
 		{
