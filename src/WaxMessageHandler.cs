@@ -34,12 +34,10 @@ namespace TelreRel.WAX
 
 		public IntPtr MessageReceived(XmlElement cmdElt)
 		{
-			IntPtr retval = (IntPtr)(1);
-
 			// Returns 0 before Attach or after Detach; any exception while handling a command also
 			// returns 0.
 			if (myVegas == null)
-				return (IntPtr)(0);
+				return IntPtr.Zero;
 
 			try
 			{
@@ -56,10 +54,9 @@ namespace TelreRel.WAX
 			}
 			catch (Exception)
 			{
-				IntPtr result = (IntPtr)(0);
-				return (result);
+				return IntPtr.Zero;
 			}
-			return (retval);
+			return (IntPtr)1;
 		}
 
 		private void FindNumWaxPlugins()

@@ -99,13 +99,13 @@ namespace TelreRel.WAX.Tests
 		public void MessageReceivedAnswersZeroUnattachedOrOnFailure()
 		{
 			WaxMessageHandler handler = new WaxMessageHandler();
-			Assert.Equal((IntPtr)0, Send(handler, "FindNumWaxPlugins"));
+			Assert.Equal(IntPtr.Zero, Send(handler, "FindNumWaxPlugins"));
 			DomainManager manager = new DomainManager(Project(Event(0, 10, new Effect { PlugIn = new PlugIn() })));
 			handler.Attach(manager);
 			Assert.Equal((IntPtr)1, Send(handler, "Unknown"));
-			Assert.Equal((IntPtr)0, Send(handler, "FindNumWaxPlugins"));
+			Assert.Equal(IntPtr.Zero, Send(handler, "FindNumWaxPlugins"));
 			handler.Detach(manager);
-			Assert.Equal((IntPtr)0, Send(handler, "Unknown"));
+			Assert.Equal(IntPtr.Zero, Send(handler, "Unknown"));
 		}
 	}
 }
