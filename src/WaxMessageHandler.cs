@@ -10,7 +10,7 @@ namespace TelreRel.WAX
 	/// </summary>
 	internal class WaxMessageHandler : IXmlMessageHandler
 	{
-		private string installDir = null;
+		private string tempDir = null;
 		private int numWaxPlugs = 0;
 		private Vegas myVegas = null;
 
@@ -24,7 +24,7 @@ namespace TelreRel.WAX
 		public void Attach(DomainManager manager)
 		{
 			myVegas = manager.GetVegas();
-			installDir = System.IO.Path.GetTempPath();
+			tempDir = System.IO.Path.GetTempPath();
 		}
 
 		public void Detach(DomainManager manager)
@@ -61,7 +61,7 @@ namespace TelreRel.WAX
 
 		private void FindNumWaxPlugins()
 		{
-			string numFilename = Path.Combine(installDir, "numwax.txt");
+			string numFilename = Path.Combine(tempDir, "numwax.txt");
 			numWaxPlugs = 0;
 
 			foreach (Track track in myVegas.Project.Tracks)
@@ -120,7 +120,7 @@ namespace TelreRel.WAX
 
 			numWaxPlugs = 0;
 
-			string frameFilename = Path.Combine(installDir, "frames.txt");
+			string frameFilename = Path.Combine(tempDir, "frames.txt");
 			foreach (Track track in myVegas.Project.Tracks)
 			{
 				if (!track.IsVideo())
