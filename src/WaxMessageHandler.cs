@@ -14,7 +14,7 @@ namespace TelreRel.WAX
 		private int numWaxPlugs = 0;
 		private Vegas myVegas = null;
 
-		public WaxMessageHandler() : base()
+		public WaxMessageHandler()
 		{
 		}
 
@@ -24,7 +24,7 @@ namespace TelreRel.WAX
 		public void Attach(DomainManager manager)
 		{
 			myVegas = manager.GetVegas();
-			tempDir = System.IO.Path.GetTempPath();
+			tempDir = Path.GetTempPath();
 		}
 
 		public void Detach(DomainManager manager)
