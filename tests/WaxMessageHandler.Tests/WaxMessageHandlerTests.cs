@@ -14,7 +14,7 @@ namespace TelreRel.WAX.Tests
 		private const string Wax = "WAX Plugin";
 		private const string Transition = "WAX Transition";
 
-		private static Timecode T(long frames)
+		private static Timecode Frames(long frames)
 		{
 			return new Timecode { FrameCount = frames };
 		}
@@ -29,16 +29,16 @@ namespace TelreRel.WAX.Tests
 
 		private static VideoEvent Event(long start, long length, params Effect[] effects)
 		{
-			VideoEvent videoEvent = new VideoEvent { Start = T(start), Length = T(length) };
+			VideoEvent videoEvent = new VideoEvent { Start = Frames(start), Length = Frames(length) };
 			videoEvent.Effects.AddRange(effects);
 			return videoEvent;
 		}
 
 		private static Vegas Project(params VideoEvent[] events)
 		{
-			Track track = new Track { Video = true, Length = T(500) };
+			Track track = new Track { Video = true, Length = Frames(500) };
 			track.Events.AddRange(events);
-			return new Vegas { Project = new Project { Length = T(600), Tracks = { track } }, Cursor = T(42) };
+			return new Vegas { Project = new Project { Length = Frames(600), Tracks = { track } }, Cursor = Frames(42) };
 		}
 
 		private static IntPtr Send(WaxMessageHandler handler, string command)
@@ -79,11 +79,11 @@ namespace TelreRel.WAX.Tests
 
 			// One instance without keyframes: its own range.
 			VideoEvent faded = Event(100, 100);
-			faded.FadeIn = new Fade { Length = T(30), Transition = Fx(Transition) };
+			faded.FadeIn = new Fade { Length = Frames(30), Transition = Fx(Transition) };
 			Assert.Equal("100 30 42", Run(Project(faded), "FindEventLength"));
 
 			// A keyframed fade-out beside another instance: it ends where the event ends.
-			faded.FadeOut = new Fade { Length = T(30), Transition = Fx(Transition, 2) };
+			faded.FadeOut = new Fade { Length = Frames(30), Transition = Fx(Transition, 2) };
 			Assert.Equal("170 30 42", Run(Project(faded), "FindEventLength"));
 
 			// Several: the last keyframed one wins over earlier ones and over later unkeyframed ones.
